@@ -357,7 +357,7 @@ namespace UnityEngine
 		}
 		
 		// A script's exception is printed and the frame goes on, as in Unity's console.
-		internal static void Guard(Action action)
+		public static void Guard(Action action)
 		{
 			try
 			{

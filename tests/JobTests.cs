@@ -1,0 +1,384 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The engine's state is static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test plays through the host's scene and frame loop, from empty PlayerPrefs; the jobs are those of
+// ../shared/JOBS.md.
+public class JobTests
+{
+	readonly StringWriter output = new StringWriter();
+	readonly MenuManager menu;
+	
+	public JobTests()
+	{
+		Console.SetOut(output);
+		PlayerPrefs.DeleteAll();
+		menu = Program.Build();
+		Engine.Step();
+	}
+	
+	string Text() => output.ToString().TrimEnd();
+	
+	string[] Lines() => Text().Split('\n');
+	
+	void Send(string method, object arg = null) => menu.gameObject.SendMessage(method, arg);
+	
+	// Loads the level and plays on past the countdown.
+	void Play(int level)
+	{
+		Send("LoadLevel", level);
+		Engine.Run(6);
+	}
+	
+	static GameObject[] Tagged(string tag) => GameObject.FindGameObjectsWithTag(tag);
+	
+	static void SaveCheckpoint()
+	{
+		PlayerPrefs.SetString("CheckPoint1", "Checkpoint");
+		PlayerPrefs.SetFloat("CheckPointTime1", 83.456f);
+	}
+	
+	static bool[] Controls() => new[] { Motorcycle_Controller.accelerate, Motorcycle_Controller.brake, Motorcycle_Controller.left, Motorcycle_Controller.right, Motorcycle_Controller.leftORright };
+	
+	[Fact]
+	public void J1_StartShowsTheMainMenuAndFadesTheMusicIn()
+	{
+		Engine.Run(1);
+		Assert.Equal("Unity Ads initialised: YOUR_UNITY_ADS_GAME_ID", Lines()[0]);
+		Assert.Same(menu, MenuManager.Instance);
+		Assert.Equal(1, PlayerPrefs.GetInt("levelMax"));
+		Assert.True(menu._MainMenu.activeSelf);
+		Assert.InRange(menu._MusicAudioSource.volume, 0.5f, 0.52f);
+	}
+	
+	[Fact]
+	public void J2_ATapOpensLevelSelect()
+	{
+		PlayerPrefs.SetString("CheckPoint0", "Checkpoint");
+		Engine.Tap();
+		Engine.Step();
+		Assert.True(menu._LevelSelect.activeSelf);
+		Assert.False(menu._MainMenu.activeSelf);
+		Assert.False(PlayerPrefs.HasKey("CheckPoint0"));
+		Assert.True(AdMobAndroid.isInterstitalReady());
+		Assert.Equal(1, PlayerPrefs.GetInt("PlayFirstTime"));
+	}
+	
+	[Fact]
+	public void J3_PagesTurnOneAtATime()
+	{
+		Send("NextPage");
+		Assert.Equal(new[] { "Page2" }, menu._LevelPages.Where(p => p.activeSelf).Select(p => p.name));
+		Assert.Equal(2, PlayerPrefs.GetInt("LevelPage"));
+		Send("LastPage");
+		Send("LastPage");
+		Assert.Equal(new[] { "Page0" }, menu._LevelPages.Where(p => p.activeSelf).Select(p => p.name));
+		Assert.Equal(0, PlayerPrefs.GetInt("LevelPage"));
+	}
+	
+	[Fact]
+	public void PagesStopAtZeroAndFive()
+	{
+		for (int i = 0; i < 8; i++)
+		{
+			Send("NextPage");
+		}
+		Assert.Equal(5, menu.LevelPage);
+		for (int i = 0; i < 8; i++)
+		{
+			Send("LastPage");
+		}
+		Assert.Equal(0, menu.LevelPage);
+	}
+	
+	[Fact]
+	public void J4_ALevelLoadsThroughTheCountdown()
+	{
+		Play(1);
+		output.GetStringBuilder().Clear();
+		Send("LoadLevel", 2);
+		Assert.Equal("LOADING", menu._LoadingLabel.text);
+		Assert.True(menu._LoadScreen.activeSelf);
+		Engine.Run(2.1f);
+		Assert.Equal("3", menu._LoadingLabel.text);
+		Assert.Equal(new[] { "banner up", "sound: countdown" }, Lines());
+		Assert.Equal("Level2(Clone)", Assert.Single(Tagged("Level")).name);
+		Motorcycle_Controller bike = Assert.Single(Tagged("Player")).GetComponent<Motorcycle_Controller>();
+		Assert.Equal(new Vector3(0, 1, 0), bike.transform.position);
+		Assert.Equal("Level 2", menu._LevelLabel.text);
+		Assert.Same(GameObject.Find("CameraSpline").GetComponent<Spline>(), CameraController.Instance._CameraSpline);
+		Engine.Run(1);
+		Assert.Equal("2", menu._LoadingLabel.text);
+		Assert.Equal("banner down", Lines().Last());
+		Engine.Run(1);
+		Assert.Equal("1", menu._LoadingLabel.text);
+		Assert.True(menu._GameScreen1.activeSelf && bike._FrontWheel.isKinematic);
+		Engine.Run(1);
+		Assert.Equal("GO", menu._LoadingLabel.text);
+		Assert.True(menu._GameScreen2.activeSelf && menu._LoadScreen.activeSelf);
+		Assert.False(bike._FrontWheel.isKinematic || bike._RearWheel.isKinematic);
+		Engine.Run(0.6f);
+		Assert.False(menu._LoadScreen.activeSelf);
+	}
+	
+	[Fact]
+	public void ACheckpointLoadStartsAboveItWithItsTime()
+	{
+		SaveCheckpoint();
+		Send("LoadLevel", 1);
+		Engine.Run(2.1f);
+		Assert.Equal(new Vector3(50, 2, 0), Tagged("Player")[0].transform.position);
+		Assert.Equal("01:23:45", menu._TimeLabel.text);
+	}
+	
+	[Fact]
+	public void J5_TheTimerCountsAndAirTimeShows()
+	{
+		Play(1);
+		Engine.Run(1);
+		Assert.Matches("^00:01:[0-9]{2}$", menu._TimeLabel.text);
+		Send("OffGround");
+		Engine.Run(1.5f);
+		Assert.True(menu._AirTimerLabel.gameObject.activeSelf);
+		Assert.Matches("^AIR TIME: 1.[0-9]{2} S$", menu._AirTimerLabel.text);
+		Send("OnGround");
+		Engine.Run(1.9f);
+		Assert.True(menu._AirTimerLabel.gameObject.activeSelf);
+		Engine.Run(0.2f);
+		Assert.False(menu._AirTimerLabel.gameObject.activeSelf);
+	}
+	
+	[Fact]
+	public void J6_KeysAndButtonsSteerTheBike()
+	{
+		foreach (KeyCode key in Enum.GetValues<KeyCode>())
+		{
+			Engine.Press(key);
+		}
+		Engine.Step();
+		Assert.DoesNotContain(false, Controls());
+		foreach (KeyCode key in Enum.GetValues<KeyCode>())
+		{
+			Engine.Release(key);
+		}
+		Engine.Step();
+		Assert.DoesNotContain(true, Controls());
+		string[] controls = { "Accelerate", "Brake", "Left", "Right" };
+		foreach (string control in controls)
+		{
+			Send(control + "Start");
+		}
+		Assert.DoesNotContain(false, Controls());
+		foreach (string control in controls)
+		{
+			Send(control + "Stop");
+		}
+		Assert.DoesNotContain(true, Controls());
+	}
+	
+	[Fact]
+	public void J7_ATapRestartsFromTheCheckpointAndAHoldRestartsTheCourseOnce()
+	{
+		Play(1);
+		SaveCheckpoint();
+		Send("RestartButtonStart");
+		Send("RestartButtonEnd");
+		Engine.Run(6);
+		Assert.Equal(new Vector3(50, 2, 0), Assert.Single(Tagged("Player")).transform.position);
+		Send("RestartButtonStart");
+		Engine.Run(1.2f);
+		Assert.False(PlayerPrefs.HasKey("CheckPoint1"));
+		Send("RestartButtonEnd");
+		Engine.Run(6);
+		Assert.Equal(new Vector3(0, 1, 0), Assert.Single(Tagged("Player")).transform.position);
+		Assert.Single(Tagged("Level"));
+	}
+	
+	[Fact]
+	public void J8_ACrashSlowsTimeAndShakesTheCamera()
+	{
+		Play(1);
+		Send("Crashed");
+		Assert.True(menu._CrashedScreen.activeSelf);
+		Assert.False(menu._GameScreen1.activeSelf || menu._GameScreen2.activeSelf);
+		Assert.NotEqual(Vector3.zero, Camera.main.transform.position);
+		Assert.Equal("sound: crash", Lines().Last());
+		Assert.InRange(Time.timeScale, 0.79f, 0.8f);
+		Engine.Run(3);
+		Assert.InRange(Time.timeScale, 0.29f, 0.3f);
+		Assert.Equal(Vector3.zero, Camera.main.transform.position);
+		Assert.True(menu._TapToContinue.activeSelf);
+	}
+	
+	[Fact]
+	public void TheSkipOfferComesFromTheThirdCrash()
+	{
+		for (int crash = 1; crash <= 3; crash++)
+		{
+			Play(1);
+			Send("Crashed");
+			Engine.Run(3);
+			Assert.Equal(crash == 3, menu._SkipLevel.activeSelf);
+		}
+	}
+	
+	[Fact]
+	public void ACrashIsIgnoredWhilePausedAndUntilTheNextLoad()
+	{
+		Play(1);
+		Send("PausePressed");
+		Send("Crashed");
+		Assert.False(menu._CrashedScreen.activeSelf);
+		Play(1);
+		Send("Crashed");
+		Engine.Run(3);
+		Send("Crashed");
+		Assert.True(Time.timeScale <= 0.3f);
+	}
+	
+	[Fact]
+	public void J9_FinishingShowsTheTimeAndKeepsTheBest()
+	{
+		Engine.Tap();
+		Engine.Step();
+		Play(1);
+		SaveCheckpoint();
+		Send("Finished");
+		Assert.True(menu._WinScreen.activeSelf);
+		Assert.Equal(2, PlayerPrefs.GetInt("levelMax"));
+		Assert.Equal(menu._LevelTimer, PlayerPrefs.GetFloat("best1"));
+		Assert.Matches("^YOUR TIME: 00:00:[0-9]{2}$", menu._WinLabel.text);
+		Assert.Equal(new[] { "sound: win", "interstitial shown" }, Lines().TakeLast(2));
+		Assert.False(PlayerPrefs.HasKey("CheckPoint1"));
+	}
+	
+	[Fact]
+	public void ProgressAndBestTimesOnlyImprove()
+	{
+		PlayerPrefs.SetInt("levelMax", 5);
+		PlayerPrefs.SetFloat("best1", 0.1f);
+		Play(1);
+		Send("Finished");
+		Assert.Equal(5, PlayerPrefs.GetInt("levelMax"));
+		Assert.Equal(0.1f, PlayerPrefs.GetFloat("best1"));
+		PlayerPrefs.SetFloat("best1", 999);
+		Send("Finished");
+		Assert.Equal(menu._LevelTimer, PlayerPrefs.GetFloat("best1"));
+		Send("LoadNextLevel");
+		Assert.Equal(5, PlayerPrefs.GetInt("levelMax"));
+	}
+	
+	[Fact]
+	public void J10_TheNextLevelLoadsAndTheMainMenuFollowsLevel12()
+	{
+		Play(11);
+		Send("LoadNextLevel");
+		Engine.Run(6);
+		Assert.Equal("Level12(Clone)", Assert.Single(Tagged("Level")).name);
+		Send("LoadNextLevel");
+		Assert.True(menu._MainMenu.activeSelf);
+		Assert.False(menu._LoadScreen.activeSelf);
+	}
+	
+	[Fact]
+	public void J11_PauseStopsTimeAndTheMainMenuTakesOver()
+	{
+		Play(1);
+		Send("PausePressed");
+		Engine.Step();
+		Assert.True(menu._PausedScreen.activeSelf);
+		Assert.False(menu._GameScreen1.activeSelf || menu._GameScreen2.activeSelf);
+		Assert.Equal(0, Time.timeScale);
+		Assert.Equal("banner up", Lines().Last());
+		Send("LoadMainMenu");
+		Engine.Run(1);
+		Assert.True(menu._MainMenu.activeSelf);
+		Assert.False(menu._PausedScreen.activeSelf);
+		Assert.Empty(Tagged("Player"));
+		Assert.Equal(1, Time.timeScale);
+		Assert.InRange(menu._MusicAudioSource.volume, 0.5f, 0.52f);
+	}
+	
+	[Fact]
+	public void J12_TheSoundButtonMutesAndUnmutes()
+	{
+		Send("SoundButton");
+		Assert.Equal(0, AudioListener.volume);
+		Assert.Equal(Color.gray, menu._SoundButton.defaultColor);
+		Send("SoundButton");
+		Assert.Equal(1, AudioListener.volume);
+		Assert.Equal(Color.white, menu._SoundButton.defaultColor);
+	}
+	
+	[Fact]
+	public void J13_MoreGamesOpensTheDevelopersPage()
+	{
+		Send("MoreGamesButton");
+		Send("LoadHighScores");
+		Assert.Equal(2, Lines().Count(l => l == "open URL: https://play.google.com/store/apps/developer?id=Example+Studio"));
+	}
+	
+	[Fact]
+	public void J14_WatchingTheAdSkipsToTheNextLevelOnce()
+	{
+		Play(1);
+		Send("WatchAdToSkip");
+		Engine.Run(6);
+		Assert.Equal(2, menu._LevelNumber);
+		Assert.Equal("Level2(Clone)", Assert.Single(Tagged("Level")).name);
+		Assert.Contains("Finished", Lines());
+	}
+	
+	[Fact]
+	public void J15_ABannerArrivingOnLevelSelectOrTheFirstGameScreenIsTakenDown()
+	{
+		Engine.Tap();
+		Engine.Step();
+		AdMobAndroid.createBanner("banner", AdMobAndroidAd.smartBanner, AdMobAdPlacement.BottomCenter);
+		Engine.Step();
+		Assert.Equal("banner down", Lines().Last());
+		Play(1);
+		AdMobAndroid.createBanner("banner", AdMobAndroidAd.smartBanner, AdMobAdPlacement.BottomCenter);
+		Engine.Step();
+		Assert.Equal("banner down", Lines().Last());
+	}
+	
+	[Fact]
+	public void J16_AMineThrowsTheBikeUpAndExplodesUnderIt()
+	{
+		Send("LoadLevel", 1);
+		Engine.Run(2.1f);
+		GameObject mine = GameObject.Find("Mine");
+		GameObject bike = Tagged("Player")[0];
+		mine.SendMessage("OnTriggerEnter", GameObject.Find("Checkpoint").GetComponent<Collider>());
+		Engine.Step();
+		Assert.True(mine);
+		Assert.Null(GameObject.Find("Explosion(Clone)"));
+		mine.SendMessage("OnTriggerEnter", bike.GetComponent<Collider>());
+		Assert.True(bike.GetComponent<Rigidbody>().velocity.y > 0);
+		GameObject explosion = GameObject.Find("Explosion(Clone)");
+		Assert.Equal(mine.transform.position + Vector3.up, explosion.transform.position);
+		Assert.Same(bike.transform, explosion.transform.parent);
+		Engine.Step();
+		Assert.False(mine);
+	}
+	
+	[Fact]
+	public void J17_EachStoreButtonOpensItsOwnListing()
+	{
+		var listings = new HashSet<string>();
+		foreach (MoreGamesButton.Platforms platform in Enum.GetValues<MoreGamesButton.Platforms>())
+		{
+			GameObject.Find(platform.ToString()).SendMessage("OpenStore");
+			listings.Add(Lines().Last());
+		}
+		Assert.Equal(5, listings.Count);
+		Assert.All(listings, listing => Assert.StartsWith("open URL: ", listing));
+	}
+}
