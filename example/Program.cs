@@ -1,6 +1,5 @@
-// The host: does the engine's part for the game's scripts. It builds the scene in its plainest form, runs
-// frames and takes a player's commands from standard input, one a line:
-//   tap | press KEY | release KEY | wait SECONDS | OBJECT METHOD [ARG]
+// The host: does the engine's part. It builds the scene, runs frames and takes commands from standard
+// input, one a line (see README).
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -16,13 +15,6 @@ public static class Program
 		}
 		made.SetActive(active);
 		return made;
-	}
-	
-	static AudioSource Source(string name, float volume)
-	{
-		AudioSource source = Make(name).AddComponent<AudioSource>();
-		source.volume = volume;
-		return source;
 	}
 	
 	// Builds a fresh scene, in place of the game's scene file, and returns its MenuManager.
@@ -54,7 +46,6 @@ public static class Program
 			checkpoint.AddComponent<Collider>();
 			GameObject mine = Make("Mine", level);
 			mine.transform.position = new Vector3(20, 0, 0);
-			mine.AddComponent<Collider>();
 			mine.AddComponent<MineController>()._Explosion = explosion;
 		}
 		foreach (MoreGamesButton.Platforms platform in Enum.GetValues<MoreGamesButton.Platforms>())
@@ -64,20 +55,16 @@ public static class Program
 		
 		MenuManager menu = Make("Menu").AddComponent<MenuManager>();
 		menu._MotorCyclePrefab = bike;
-		menu._MainMenu = Make("MainMenu");
-		menu._LevelSelect = Make("LevelSelect", null, false);
+		// Each screen goes to the inspector field of its name; only the main menu is up.
+		foreach (string screen in "MainMenu LevelSelect LoadScreen PausedScreen WinScreen CrashedScreen GameScreen1 GameScreen2 BGPanel".Split())
+		{
+			typeof(MenuManager).GetField("_" + screen).SetValue(menu, Make(screen, null, screen == "MainMenu"));
+		}
 		menu._LevelPages = new GameObject[6];
 		for (int i = 0; i < 6; i++)
 		{
 			menu._LevelPages[i] = Make("Page" + i, menu._LevelSelect, i == 1);
 		}
-		menu._LoadScreen = Make("LoadScreen", null, false);
-		menu._PausedScreen = Make("PausedScreen", null, false);
-		menu._WinScreen = Make("WinScreen", null, false);
-		menu._CrashedScreen = Make("CrashedScreen", null, false);
-		menu._GameScreen1 = Make("GameScreen1", null, false);
-		menu._GameScreen2 = Make("GameScreen2", null, false);
-		menu._BGPanel = Make("BGPanel", null, false);
 		menu._TapToContinue = Make("TapToContinue", menu._CrashedScreen, false);
 		menu._SkipLevel = Make("SkipLevel", menu._CrashedScreen, false);
 		menu._TimeLabel = Make("TimeLabel", menu._GameScreen1).AddComponent<UILabel>();
@@ -90,9 +77,10 @@ public static class Program
 		menu._SoundButton = Make("SoundButton", menu._MainMenu).AddComponent<UIButton>();
 		menu._Overlay = Make("Overlay").AddComponent<TweenAlpha>();
 		menu._CameraShake = camera.AddComponent<CameraShake>();
-		menu._SFXSource = Source("SFX", 1);
-		menu._AmbienceSource = Source("Ambience", 1);
-		menu._MusicAudioSource = Source("Music", 0);
+		menu._SFXSource = Make("SFX").AddComponent<AudioSource>();
+		menu._AmbienceSource = Make("Ambience").AddComponent<AudioSource>();
+		menu._MusicAudioSource = Make("Music").AddComponent<AudioSource>();
+		menu._MusicAudioSource.volume = 0;
 		menu._CountDownClip = new AudioClip { name = "countdown" };
 		menu._CrashedClip = new AudioClip { name = "crash" };
 		menu._WinClip = new AudioClip { name = "win" };
@@ -134,25 +122,22 @@ public static class Program
 				{
 					case "tap":
 						Engine.Tap();
-						Engine.Step();
 						break;
 					case "press":
 						Engine.Press(Enum.Parse<KeyCode>(words[1]));
-						Engine.Step();
 						break;
 					case "release":
 						Engine.Release(Enum.Parse<KeyCode>(words[1]));
-						Engine.Step();
 						break;
 					case "wait":
 						Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
-						break;
+						return;
 					default:
 						GameObject target = GameObject.Find(words[0]);
 						if (!target || words.Length < 2)
 						{
 							Console.WriteLine("no object or method: " + line);
-							break;
+							return;
 						}
 						object arg = null;
 						if (words.Length > 2)
@@ -160,8 +145,10 @@ public static class Program
 							arg = int.TryParse(words[2], out int number) ? (object)number : GameObject.Find(words[2])?.GetComponent<Collider>();
 						}
 						target.SendMessage(words[1], arg);
-						break;
+						return;
 				}
+				// A tap or key reaches the scripts in the next frame.
+				Engine.Step();
 			});
 			Show(menu);
 		}

@@ -1,9 +1,10 @@
-// Stand-in for the Unity engine, not the engine itself: only the members that src/ and the host example
-// call. There is no renderer, physics or sound device: a scene of GameObjects, frames that the host steps
-// (Engine), coroutines, and one printed line for whatever would go to a device.
+// Stand-in for the Unity engine, not the engine: the members that src/ and the host call. No renderer,
+// physics or sound device: a scene of GameObjects, frames the host steps (Engine), coroutines, and a
+// printed line for what would go to a device.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -25,27 +26,20 @@ namespace UnityEngine
 			GameObject copy = Copy((GameObject)original, map);
 			copy.name = original.name + "(Clone)";
 			copy.transform.position = position;
-			copy.transform.rotation = rotation;
-			// References inside the copied hierarchy point at the copies, as in Unity.
-			foreach (Object o in map.Values)
+			// Inspector fields that point inside the copied hierarchy point at the copies, as in Unity.
+			foreach (Component c in map.Values.OfType<Component>())
 			{
-				for (Type t = o.GetType(); o is Component && t != typeof(Component); t = t.BaseType)
+				foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 				{
-					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (f.GetValue(c) is Object value && map.TryGetValue(value, out Object mapped))
 					{
-						if (f.GetValue(o) is Object value && map.TryGetValue(value, out Object mapped))
-						{
-							f.SetValue(o, mapped);
-						}
+						f.SetValue(c, mapped);
 					}
 				}
 			}
-			foreach (Object o in map.Values)
+			foreach (MonoBehaviour b in map.Values.OfType<MonoBehaviour>().Where(b => b.gameObject.activeInHierarchy))
 			{
-				if (o is MonoBehaviour b && b.gameObject.activeInHierarchy)
-				{
-					b.Wake();
-				}
+				b.Wake();
 			}
 			return copy;
 		}
@@ -91,17 +85,7 @@ namespace UnityEngine
 		
 		public void SetActive(bool value) => active = value;
 		
-		public T GetComponent<T>()
-		{
-			foreach (Component c in components)
-			{
-				if (c is T t)
-				{
-					return t;
-				}
-			}
-			return default(T);
-		}
+		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 		
 		// Awake and OnEnable run at once on an active scene object.
 		public T AddComponent<T>() where T : Component, new()
@@ -119,15 +103,14 @@ namespace UnityEngine
 		
 		public static GameObject FindGameObjectWithTag(string tag) => Engine.Scene().Find(g => g.tag == tag);
 		
-		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Scene().FindAll(g => g.tag == tag).ToArray();
+		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Scene().Where(g => g.tag == tag).ToArray();
 		
-		// Calls the method of that name on each behaviour of the object, with the value where it takes one.
 		public void SendMessage(string methodName, object value = null)
 		{
 			bool received = false;
-			foreach (Component c in components.ToArray())
+			foreach (MonoBehaviour b in components.OfType<MonoBehaviour>().ToArray())
 			{
-				received |= c is MonoBehaviour b && b.Call(methodName, value);
+				received |= b.Call(methodName, value);
 			}
 			if (!received)
 			{
@@ -150,7 +133,6 @@ namespace UnityEngine
 		internal Vector3 local;
 		internal Transform parentTransform;
 		internal List<Transform> children = new List<Transform>();
-		public Quaternion rotation;
 		
 		public Vector3 position
 		{
@@ -232,19 +214,14 @@ namespace UnityEngine
 	{
 		internal float seconds;
 		
-		public WaitForSeconds(float seconds)
-		{
-			this.seconds = seconds;
-		}
+		public WaitForSeconds(float seconds) => this.seconds = seconds;
 	}
 	
 	public class WaitForEndOfFrame
 	{
 	}
 	
-	/// <summary>
-	/// The host's side of the engine: it keeps prefabs out of the scene, feeds input and steps frames.
-	/// </summary>
+	// The host's side of the engine: it keeps prefabs out of the scene, feeds input and steps frames.
 	public static class Engine
 	{
 		internal static List<GameObject> roots = new List<GameObject>();
@@ -269,10 +246,8 @@ namespace UnityEngine
 		// Unloads the scene: what was in it is disabled and destroyed, and time runs at full speed.
 		public static void Reset()
 		{
-			foreach (GameObject g in roots.ToArray())
-			{
-				Kill(g);
-			}
+			roots.ForEach(Kill);
+			roots.Clear();
 			routines.Clear();
 			pending.Clear();
 			Time.timeScale = 1;
@@ -293,41 +268,26 @@ namespace UnityEngine
 		{
 			frame++;
 			Time.time += Time.deltaTime;
-			var behaviours = new List<MonoBehaviour>();
-			foreach (GameObject g in Scene())
+			MonoBehaviour[] behaviours = Scene().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
+			foreach (MonoBehaviour b in behaviours.Where(b => !b.started))
 			{
-				behaviours.AddRange(g.components.FindAll(c => c is MonoBehaviour).ConvertAll(c => (MonoBehaviour)c));
-			}
-			foreach (MonoBehaviour b in behaviours)
-			{
-				if (!b.started)
-				{
-					b.started = true;
-					b.Call("Start");
-				}
+				b.started = true;
+				b.Call("Start");
 			}
 			foreach (MonoBehaviour b in behaviours)
 			{
 				b.Call("Update");
 			}
-			foreach (Routine r in routines.ToArray())
+			foreach (Routine r in routines.Where(r => r.wait is WaitForSeconds ? Time.time >= r.until : !(r.wait is WaitForEndOfFrame) && r.frame < frame).ToArray())
 			{
-				if (r.wait is WaitForSeconds ? Time.time >= r.until : !(r.wait is WaitForEndOfFrame) && r.frame < frame)
-				{
-					Advance(r);
-				}
+				Advance(r);
 			}
-			foreach (Routine r in routines.ToArray())
+			foreach (Routine r in routines.Where(r => r.wait is WaitForEndOfFrame).ToArray())
 			{
-				if (r.wait is WaitForEndOfFrame)
-				{
-					Advance(r);
-				}
+				Advance(r);
 			}
-			foreach (GameObject g in pending)
-			{
-				Kill(g);
-			}
+			pending.ForEach(Detach);
+			pending.ForEach(Kill);
 			pending.Clear();
 			routines.RemoveAll(r => r.done);
 			Input.mouse = false;
@@ -394,18 +354,13 @@ namespace UnityEngine
 		
 		static void Kill(GameObject g)
 		{
-			Detach(g);
-			var all = new List<GameObject> { g };
-			for (int i = 0; i < all.Count; i++)
+			g.destroyed = true;
+			foreach (Component c in g.components)
 			{
-				all[i].destroyed = true;
-				all.AddRange(all[i].transform.children.ConvertAll(t => t.gameObject));
-				foreach (Component c in all[i].components)
-				{
-					c.destroyed = true;
-					(c as MonoBehaviour)?.Call("OnDisable");
-				}
+				c.destroyed = true;
+				(c as MonoBehaviour)?.Call("OnDisable");
 			}
+			g.transform.children.ForEach(t => Kill(t.gameObject));
 		}
 	}
 	
@@ -413,12 +368,7 @@ namespace UnityEngine
 	{
 		public float x, y, z;
 		
-		public Vector3(float x, float y, float z)
-		{
-			this.x = x;
-			this.y = y;
-			this.z = z;
-		}
+		public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
 		
 		public static Vector3 zero => new Vector3(0, 0, 0);
 		public static Vector3 up => new Vector3(0, 1, 0);
@@ -428,13 +378,12 @@ namespace UnityEngine
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 	}
 	
+	// Nothing is drawn, so a rotation has no effect.
 	public struct Quaternion
 	{
-		public Vector3 eulerAngles;
-		
 		public static Quaternion identity => new Quaternion();
 		
-		public static Quaternion Euler(float x, float y, float z) => new Quaternion { eulerAngles = new Vector3(x, y, z) };
+		public static Quaternion Euler(float x, float y, float z) => identity;
 	}
 	
 	public struct Color
@@ -488,9 +437,7 @@ namespace UnityEngine
 		public static void SetString(string key, string value) => prefs[key] = value;
 		public static void DeleteKey(string key) => prefs.Remove(key);
 		public static void DeleteAll() => prefs.Clear();
-		public static void Save()
-		{
-		}
+		public static void Save() { }
 	}
 	
 	public static class Resources

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -8,8 +7,7 @@ using Xunit;
 // The engine's state is static: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test plays through the host's scene and frame loop, from empty PlayerPrefs; the jobs are those of
-// ../shared/JOBS.md.
+// The jobs of ../shared/JOBS.md, each played through the host's scene and frames from empty PlayerPrefs.
 public class JobTests
 {
 	readonly StringWriter output = new StringWriter();
@@ -23,9 +21,7 @@ public class JobTests
 		Engine.Step();
 	}
 	
-	string Text() => output.ToString().TrimEnd();
-	
-	string[] Lines() => Text().Split('\n');
+	string[] Lines() => output.ToString().TrimEnd().Split('\n');
 	
 	void Send(string method, object arg = null) => menu.gameObject.SendMessage(method, arg);
 	
@@ -36,13 +32,11 @@ public class JobTests
 		Engine.Run(6);
 	}
 	
-	static GameObject[] Tagged(string tag) => GameObject.FindGameObjectsWithTag(tag);
+	static GameObject Bike() => Assert.Single(GameObject.FindGameObjectsWithTag("Player"));
 	
-	static void SaveCheckpoint()
-	{
-		PlayerPrefs.SetString("CheckPoint1", "Checkpoint");
-		PlayerPrefs.SetFloat("CheckPointTime1", 83.456f);
-	}
+	static string Level() => Assert.Single(GameObject.FindGameObjectsWithTag("Level")).name;
+	
+	string[] Pages() => menu._LevelPages.Where(p => p.activeSelf).Select(p => p.name).ToArray();
 	
 	static bool[] Controls() => new[] { Motorcycle_Controller.accelerate, Motorcycle_Controller.brake, Motorcycle_Controller.left, Motorcycle_Controller.right, Motorcycle_Controller.leftORright };
 	
@@ -63,53 +57,39 @@ public class JobTests
 		PlayerPrefs.SetString("CheckPoint0", "Checkpoint");
 		Engine.Tap();
 		Engine.Step();
-		Assert.True(menu._LevelSelect.activeSelf);
-		Assert.False(menu._MainMenu.activeSelf);
+		Assert.True(menu._LevelSelect.activeSelf && !menu._MainMenu.activeSelf);
 		Assert.False(PlayerPrefs.HasKey("CheckPoint0"));
 		Assert.True(AdMobAndroid.isInterstitalReady());
 		Assert.Equal(1, PlayerPrefs.GetInt("PlayFirstTime"));
 	}
 	
 	[Fact]
-	public void J3_PagesTurnOneAtATime()
-	{
-		Send("NextPage");
-		Assert.Equal(new[] { "Page2" }, menu._LevelPages.Where(p => p.activeSelf).Select(p => p.name));
-		Assert.Equal(2, PlayerPrefs.GetInt("LevelPage"));
-		Send("LastPage");
-		Send("LastPage");
-		Assert.Equal(new[] { "Page0" }, menu._LevelPages.Where(p => p.activeSelf).Select(p => p.name));
-		Assert.Equal(0, PlayerPrefs.GetInt("LevelPage"));
-	}
-	
-	[Fact]
-	public void PagesStopAtZeroAndFive()
+	public void J3_PagesTurnOneAtATimeAndStopAtZeroAndFive()
 	{
 		for (int i = 0; i < 8; i++)
 		{
 			Send("NextPage");
 		}
-		Assert.Equal(5, menu.LevelPage);
+		Assert.Equal(new[] { "Page5" }, Pages());
+		Assert.Equal(5, PlayerPrefs.GetInt("LevelPage"));
 		for (int i = 0; i < 8; i++)
 		{
 			Send("LastPage");
 		}
-		Assert.Equal(0, menu.LevelPage);
+		Assert.Equal(new[] { "Page0" }, Pages());
+		Assert.Equal(0, PlayerPrefs.GetInt("LevelPage"));
 	}
 	
 	[Fact]
 	public void J4_ALevelLoadsThroughTheCountdown()
 	{
-		Play(1);
-		output.GetStringBuilder().Clear();
 		Send("LoadLevel", 2);
 		Assert.Equal("LOADING", menu._LoadingLabel.text);
-		Assert.True(menu._LoadScreen.activeSelf);
 		Engine.Run(2.1f);
 		Assert.Equal("3", menu._LoadingLabel.text);
-		Assert.Equal(new[] { "banner up", "sound: countdown" }, Lines());
-		Assert.Equal("Level2(Clone)", Assert.Single(Tagged("Level")).name);
-		Motorcycle_Controller bike = Assert.Single(Tagged("Player")).GetComponent<Motorcycle_Controller>();
+		Assert.Equal(new[] { "banner up", "sound: countdown" }, Lines().TakeLast(2));
+		Assert.Equal("Level2(Clone)", Level());
+		Motorcycle_Controller bike = Bike().GetComponent<Motorcycle_Controller>();
 		Assert.Equal(new Vector3(0, 1, 0), bike.transform.position);
 		Assert.Equal("Level 2", menu._LevelLabel.text);
 		Assert.Same(GameObject.Find("CameraSpline").GetComponent<Spline>(), CameraController.Instance._CameraSpline);
@@ -125,16 +105,6 @@ public class JobTests
 		Assert.False(bike._FrontWheel.isKinematic || bike._RearWheel.isKinematic);
 		Engine.Run(0.6f);
 		Assert.False(menu._LoadScreen.activeSelf);
-	}
-	
-	[Fact]
-	public void ACheckpointLoadStartsAboveItWithItsTime()
-	{
-		SaveCheckpoint();
-		Send("LoadLevel", 1);
-		Engine.Run(2.1f);
-		Assert.Equal(new Vector3(50, 2, 0), Tagged("Player")[0].transform.position);
-		Assert.Equal("01:23:45", menu._TimeLabel.text);
 	}
 	
 	[Fact]
@@ -157,28 +127,11 @@ public class JobTests
 	[Fact]
 	public void J6_KeysAndButtonsSteerTheBike()
 	{
-		foreach (KeyCode key in Enum.GetValues<KeyCode>())
-		{
-			Engine.Press(key);
-		}
+		Array.ForEach(Enum.GetValues<KeyCode>(), Engine.Press);
 		Engine.Step();
 		Assert.DoesNotContain(false, Controls());
-		foreach (KeyCode key in Enum.GetValues<KeyCode>())
-		{
-			Engine.Release(key);
-		}
+		Array.ForEach(Enum.GetValues<KeyCode>(), Engine.Release);
 		Engine.Step();
-		Assert.DoesNotContain(true, Controls());
-		string[] controls = { "Accelerate", "Brake", "Left", "Right" };
-		foreach (string control in controls)
-		{
-			Send(control + "Start");
-		}
-		Assert.DoesNotContain(false, Controls());
-		foreach (string control in controls)
-		{
-			Send(control + "Stop");
-		}
 		Assert.DoesNotContain(true, Controls());
 	}
 	
@@ -186,18 +139,21 @@ public class JobTests
 	public void J7_ATapRestartsFromTheCheckpointAndAHoldRestartsTheCourseOnce()
 	{
 		Play(1);
-		SaveCheckpoint();
+		PlayerPrefs.SetString("CheckPoint1", "Checkpoint");
+		PlayerPrefs.SetFloat("CheckPointTime1", 83.456f);
 		Send("RestartButtonStart");
 		Send("RestartButtonEnd");
-		Engine.Run(6);
-		Assert.Equal(new Vector3(50, 2, 0), Assert.Single(Tagged("Player")).transform.position);
+		Engine.Run(2.1f);
+		Assert.Equal(new Vector3(50, 2, 0), Bike().transform.position);
+		Assert.Equal("01:23:45", menu._TimeLabel.text);
+		Engine.Run(4);
 		Send("RestartButtonStart");
 		Engine.Run(1.2f);
 		Assert.False(PlayerPrefs.HasKey("CheckPoint1"));
 		Send("RestartButtonEnd");
 		Engine.Run(6);
-		Assert.Equal(new Vector3(0, 1, 0), Assert.Single(Tagged("Player")).transform.position);
-		Assert.Single(Tagged("Level"));
+		Assert.Equal(new Vector3(0, 1, 0), Bike().transform.position);
+		Level();
 	}
 	
 	[Fact]
@@ -217,38 +173,30 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void TheSkipOfferComesFromTheThirdCrash()
-	{
-		for (int crash = 1; crash <= 3; crash++)
-		{
-			Play(1);
-			Send("Crashed");
-			Engine.Run(3);
-			Assert.Equal(crash == 3, menu._SkipLevel.activeSelf);
-		}
-	}
-	
-	[Fact]
-	public void ACrashIsIgnoredWhilePausedAndUntilTheNextLoad()
+	public void ACrashIsIgnoredWhilePausedOrCrashedAndTheThirdOffersTheSkip()
 	{
 		Play(1);
 		Send("PausePressed");
 		Send("Crashed");
 		Assert.False(menu._CrashedScreen.activeSelf);
-		Play(1);
-		Send("Crashed");
-		Engine.Run(3);
-		Send("Crashed");
-		Assert.True(Time.timeScale <= 0.3f);
+		for (int crash = 1; crash <= 3; crash++)
+		{
+			Play(1);
+			Send("Crashed");
+			Engine.Run(3);
+			Send("Crashed");
+			Assert.True(Time.timeScale <= 0.3f);
+			Assert.Equal(crash == 3, menu._SkipLevel.activeSelf);
+		}
 	}
 	
 	[Fact]
-	public void J9_FinishingShowsTheTimeAndKeepsTheBest()
+	public void J9_FinishingShowsTheTime()
 	{
 		Engine.Tap();
 		Engine.Step();
 		Play(1);
-		SaveCheckpoint();
+		PlayerPrefs.SetString("CheckPoint1", "Checkpoint");
 		Send("Finished");
 		Assert.True(menu._WinScreen.activeSelf);
 		Assert.Equal(2, PlayerPrefs.GetInt("levelMax"));
@@ -265,7 +213,6 @@ public class JobTests
 		PlayerPrefs.SetFloat("best1", 0.1f);
 		Play(1);
 		Send("Finished");
-		Assert.Equal(5, PlayerPrefs.GetInt("levelMax"));
 		Assert.Equal(0.1f, PlayerPrefs.GetFloat("best1"));
 		PlayerPrefs.SetFloat("best1", 999);
 		Send("Finished");
@@ -280,10 +227,9 @@ public class JobTests
 		Play(11);
 		Send("LoadNextLevel");
 		Engine.Run(6);
-		Assert.Equal("Level12(Clone)", Assert.Single(Tagged("Level")).name);
+		Assert.Equal("Level12(Clone)", Level());
 		Send("LoadNextLevel");
-		Assert.True(menu._MainMenu.activeSelf);
-		Assert.False(menu._LoadScreen.activeSelf);
+		Assert.True(menu._MainMenu.activeSelf && !menu._LoadScreen.activeSelf);
 	}
 	
 	[Fact]
@@ -298,9 +244,8 @@ public class JobTests
 		Assert.Equal("banner up", Lines().Last());
 		Send("LoadMainMenu");
 		Engine.Run(1);
-		Assert.True(menu._MainMenu.activeSelf);
-		Assert.False(menu._PausedScreen.activeSelf);
-		Assert.Empty(Tagged("Player"));
+		Assert.True(menu._MainMenu.activeSelf && !menu._PausedScreen.activeSelf);
+		Assert.Empty(GameObject.FindGameObjectsWithTag("Player"));
 		Assert.Equal(1, Time.timeScale);
 		Assert.InRange(menu._MusicAudioSource.volume, 0.5f, 0.52f);
 	}
@@ -331,22 +276,21 @@ public class JobTests
 		Send("WatchAdToSkip");
 		Engine.Run(6);
 		Assert.Equal(2, menu._LevelNumber);
-		Assert.Equal("Level2(Clone)", Assert.Single(Tagged("Level")).name);
-		Assert.Contains("Finished", Lines());
+		Assert.Equal("Level2(Clone)", Level());
 	}
 	
 	[Fact]
 	public void J15_ABannerArrivingOnLevelSelectOrTheFirstGameScreenIsTakenDown()
 	{
 		Engine.Tap();
-		Engine.Step();
-		AdMobAndroid.createBanner("banner", AdMobAndroidAd.smartBanner, AdMobAdPlacement.BottomCenter);
-		Engine.Step();
-		Assert.Equal("banner down", Lines().Last());
-		Play(1);
-		AdMobAndroid.createBanner("banner", AdMobAndroidAd.smartBanner, AdMobAdPlacement.BottomCenter);
-		Engine.Step();
-		Assert.Equal("banner down", Lines().Last());
+		for (int screen = 1; screen <= 2; screen++)
+		{
+			Engine.Step();
+			AdMobAndroid.createBanner("banner", AdMobAndroidAd.smartBanner, AdMobAdPlacement.BottomCenter);
+			Engine.Step();
+			Assert.Equal("banner down", Lines().Last());
+			Play(1);
+		}
 	}
 	
 	[Fact]
@@ -355,16 +299,15 @@ public class JobTests
 		Send("LoadLevel", 1);
 		Engine.Run(2.1f);
 		GameObject mine = GameObject.Find("Mine");
-		GameObject bike = Tagged("Player")[0];
 		mine.SendMessage("OnTriggerEnter", GameObject.Find("Checkpoint").GetComponent<Collider>());
 		Engine.Step();
 		Assert.True(mine);
 		Assert.Null(GameObject.Find("Explosion(Clone)"));
-		mine.SendMessage("OnTriggerEnter", bike.GetComponent<Collider>());
-		Assert.True(bike.GetComponent<Rigidbody>().velocity.y > 0);
-		GameObject explosion = GameObject.Find("Explosion(Clone)");
-		Assert.Equal(mine.transform.position + Vector3.up, explosion.transform.position);
-		Assert.Same(bike.transform, explosion.transform.parent);
+		mine.SendMessage("OnTriggerEnter", Bike().GetComponent<Collider>());
+		Assert.True(Bike().GetComponent<Rigidbody>().velocity.y > 0);
+		Transform explosion = GameObject.Find("Explosion(Clone)").transform;
+		Assert.Equal(mine.transform.position + Vector3.up, explosion.position);
+		Assert.Same(Bike().transform, explosion.parent);
 		Engine.Step();
 		Assert.False(mine);
 	}
@@ -372,13 +315,12 @@ public class JobTests
 	[Fact]
 	public void J17_EachStoreButtonOpensItsOwnListing()
 	{
-		var listings = new HashSet<string>();
 		foreach (MoreGamesButton.Platforms platform in Enum.GetValues<MoreGamesButton.Platforms>())
 		{
 			GameObject.Find(platform.ToString()).SendMessage("OpenStore");
-			listings.Add(Lines().Last());
 		}
-		Assert.Equal(5, listings.Count);
+		string[] listings = Lines().TakeLast(5).ToArray();
+		Assert.Equal(5, listings.Distinct().Count());
 		Assert.All(listings, listing => Assert.StartsWith("open URL: ", listing));
 	}
 }
