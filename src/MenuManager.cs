@@ -155,6 +155,7 @@ public class MenuManager : MonoBehaviour
 				
 				if (_AirTimer > 1f)
 				{
+					_AirTimerLabel.gameObject.SetActive(true);
 					_AirTimerLabel.text = "AIR TIME: " + _AirTimer.ToString("F2") + " S";
 				}
 			}
@@ -320,7 +321,8 @@ public class MenuManager : MonoBehaviour
 	
 	/// <summary>
 	/// A release after a hold of one second or more clears the checkpoint; a short tap reloads the
-	/// level from the saved checkpoint if there is one.
+	/// level from the saved checkpoint if there is one. Once Update has restarted the course for a hold,
+	/// the release does nothing more.
 	/// </summary>
 	public void RestartButtonEnd()
 	{
@@ -328,7 +330,7 @@ public class MenuManager : MonoBehaviour
 		{
 			RestartCourse();
 		}
-		else
+		else if (_RestartTimer >= 0f)
 		{
 			Restart();
 		}
