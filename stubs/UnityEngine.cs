@@ -313,7 +313,7 @@ namespace UnityEngine
 			r.done |= !more;
 			r.wait = more ? r.body.Current : null;
 			r.frame = frame;
-			r.until = Time.time + (r.wait as WaitForSeconds)?.seconds ?? 0;
+			r.until = Time.time + ((r.wait as WaitForSeconds)?.seconds ?? 0);
 		}
 		
 		// A script's exception is printed and the frame goes on, as in Unity's console.

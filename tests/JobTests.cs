@@ -282,6 +282,7 @@ public class JobTests
 	[Fact]
 	public void J15_ABannerArrivingOnLevelSelectOrTheFirstGameScreenIsTakenDown()
 	{
+		// Level select is up in the first pass, the first game screen in the second.
 		Engine.Tap();
 		for (int screen = 1; screen <= 2; screen++)
 		{
