@@ -96,7 +96,7 @@ public static class Program
 			object value = field.GetValue(menu);
 			foreach (GameObject screen in value as GameObject[] ?? new[] { value as GameObject })
 			{
-				screens += screen && screen.activeInHierarchy && screen != menu._MotorCyclePrefab ? " " + screen.name : "";
+				screens += screen && screen.activeInHierarchy ? " " + screen.name : "";
 			}
 			labels += value is UILabel label && label.gameObject.activeInHierarchy ? " " + label.gameObject.name + "=" + label.text : "";
 		}

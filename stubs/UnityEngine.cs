@@ -81,7 +81,8 @@ namespace UnityEngine
 		}
 		
 		public bool activeSelf => active;
-		public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+		// As in Unity, a prefab kept out of the scene is not active in the hierarchy.
+		public bool activeInHierarchy => active && (transform.parent == null ? Engine.roots.Contains(this) : transform.parent.gameObject.activeInHierarchy);
 		
 		public void SetActive(bool value) => active = value;
 		
@@ -92,7 +93,7 @@ namespace UnityEngine
 		{
 			T c = new T { gameObject = this };
 			components.Add(c);
-			if (Engine.roots.Contains(transform.root.gameObject) && activeInHierarchy)
+			if (activeInHierarchy)
 			{
 				(c as MonoBehaviour)?.Wake();
 			}
