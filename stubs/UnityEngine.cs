@@ -469,7 +469,7 @@ namespace UnityEngine
 			set => level = Math.Clamp(value, 0, 1);
 		}
 		
-		public void PlayOneShot(AudioClip clip) => Console.WriteLine("sound: " + clip.name);
+		public void PlayOneShot(AudioClip clip) => Debug.Log("sound: " + clip.name);
 	}
 	
 	public static class AudioListener
@@ -498,7 +498,7 @@ namespace UnityEngine
 	
 	public static class Application
 	{
-		public static void OpenURL(string url) => Console.WriteLine("open URL: " + url);
+		public static void OpenURL(string url) => Debug.Log("open URL: " + url);
 	}
 	
 	public static class Debug
