@@ -141,7 +141,7 @@ public class MenuManager : MonoBehaviour
                 
 			    // Hundredths come from Milliseconds/10, so 83.456 s shows as "01:23:45"; Minutes
 			    // wraps past 59 because whole hours are dropped.
-			    _TimeLabel.text = "" + string.Format("{0:D2}:{1:D2}:{2:D2}",
+			    _TimeLabel.text = string.Format("{0:D2}:{1:D2}:{2:D2}",
 			                    t.Minutes, 
 			                    t.Seconds, 
 			                    t.Milliseconds/10);
@@ -424,7 +424,7 @@ public class MenuManager : MonoBehaviour
 		
 		yield return new WaitForSeconds(1f);
 		
-		GameObject instantiatedLevel = (GameObject)Instantiate (level, Vector3.zero, Quaternion.identity);
+		Instantiate (level, Vector3.zero, Quaternion.identity);
 		
 		GameObject startPosition = GameObject.Find ("StartPosition");
 		GameObject player;
@@ -447,12 +447,11 @@ public class MenuManager : MonoBehaviour
 		
 		TimeSpan t = TimeSpan.FromSeconds(_LevelTimer);
         
-	    _TimeLabel.text = "" + string.Format("{0:D2}:{1:D2}:{2:D2}",
+	    _TimeLabel.text = string.Format("{0:D2}:{1:D2}:{2:D2}",
 	                    t.Minutes, 
 	                    t.Seconds, 
 	                    t.Milliseconds/10);
 		
-		GameObject airTimerLabel = GameObject.Find ("AirTimer Label");
 		_AirTimerLabel.gameObject.SetActive(false);
 		
 		_Crashed = false;
@@ -728,7 +727,7 @@ public class MenuManager : MonoBehaviour
 		var options = new ShowOptions();
 		
 		options.resultCallback = result => {
-            Debug.Log(result.ToString());
+            Debug.Log(result);
 		};
         Advertisement.Show(null, options);
 	}
