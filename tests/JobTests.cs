@@ -7,7 +7,7 @@ using Xunit;
 // The engine's state is static: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The jobs of ../shared/JOBS.md, each played through the host's scene and frames from empty PlayerPrefs.
+// What the game does, each played through the host's scene and frames from empty PlayerPrefs.
 public class JobTests
 {
 	readonly StringWriter output = new StringWriter();
@@ -41,7 +41,7 @@ public class JobTests
 	static bool[] Controls() => new[] { Motorcycle_Controller.accelerate, Motorcycle_Controller.brake, Motorcycle_Controller.left, Motorcycle_Controller.right, Motorcycle_Controller.leftORright };
 	
 	[Fact]
-	public void J1_StartShowsTheMainMenuAndFadesTheMusicIn()
+	public void StartShowsTheMainMenuAndFadesTheMusicIn()
 	{
 		Engine.Run(1);
 		Assert.Equal("Unity Ads initialised: YOUR_UNITY_ADS_GAME_ID", Lines()[0]);
@@ -52,7 +52,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J2_ATapOpensLevelSelect()
+	public void ATapOpensLevelSelect()
 	{
 		PlayerPrefs.SetString("CheckPoint0", "Checkpoint");
 		Engine.Tap();
@@ -64,7 +64,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J3_PagesTurnOneAtATimeAndStopAtZeroAndFive()
+	public void PagesTurnOneAtATimeAndStopAtZeroAndFive()
 	{
 		for (int i = 0; i < 8; i++)
 		{
@@ -81,7 +81,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J4_ALevelLoadsThroughTheCountdown()
+	public void ALevelLoadsThroughTheCountdown()
 	{
 		Send("LoadLevel", 2);
 		Assert.Equal("LOADING", menu._LoadingLabel.text);
@@ -108,7 +108,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J5_TheTimerCountsAndAirTimeShows()
+	public void TheTimerCountsAndAirTimeShows()
 	{
 		Play(1);
 		Engine.Run(1);
@@ -125,7 +125,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J6_KeysAndButtonsSteerTheBike()
+	public void KeysAndButtonsSteerTheBike()
 	{
 		Array.ForEach(Enum.GetValues<KeyCode>(), Engine.Press);
 		Engine.Step();
@@ -136,7 +136,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J7_ATapRestartsFromTheCheckpointAndAHoldRestartsTheCourseOnce()
+	public void ATapRestartsFromTheCheckpointAndAHoldRestartsTheCourseOnce()
 	{
 		Play(1);
 		PlayerPrefs.SetString("CheckPoint1", "Checkpoint");
@@ -157,7 +157,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J8_ACrashSlowsTimeAndShakesTheCamera()
+	public void ACrashSlowsTimeAndShakesTheCamera()
 	{
 		Play(1);
 		Send("Crashed");
@@ -191,7 +191,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J9_FinishingShowsTheTime()
+	public void FinishingShowsTheTime()
 	{
 		Engine.Tap();
 		Engine.Step();
@@ -222,7 +222,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J10_TheNextLevelLoadsAndTheMainMenuFollowsLevel12()
+	public void TheNextLevelLoadsAndTheMainMenuFollowsLevel12()
 	{
 		Play(11);
 		Send("LoadNextLevel");
@@ -233,7 +233,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J11_PauseStopsTimeAndTheMainMenuTakesOver()
+	public void PauseStopsTimeAndTheMainMenuTakesOver()
 	{
 		Play(1);
 		Send("PausePressed");
@@ -251,7 +251,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J12_TheSoundButtonMutesAndUnmutes()
+	public void TheSoundButtonMutesAndUnmutes()
 	{
 		Send("SoundButton");
 		Assert.Equal(0, AudioListener.volume);
@@ -262,7 +262,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J13_MoreGamesOpensTheDevelopersPage()
+	public void MoreGamesOpensTheDevelopersPage()
 	{
 		Send("MoreGamesButton");
 		Send("LoadHighScores");
@@ -270,7 +270,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J14_WatchingTheAdSkipsToTheNextLevelOnce()
+	public void WatchingTheAdSkipsToTheNextLevelOnce()
 	{
 		Play(1);
 		Send("WatchAdToSkip");
@@ -280,7 +280,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J15_ABannerArrivingOnLevelSelectOrTheFirstGameScreenIsTakenDown()
+	public void ABannerArrivingOnLevelSelectOrTheFirstGameScreenIsTakenDown()
 	{
 		// Level select is up in the first pass, the first game screen in the second.
 		Engine.Tap();
@@ -295,7 +295,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J16_AMineThrowsTheBikeUpAndExplodesUnderIt()
+	public void AMineThrowsTheBikeUpAndExplodesUnderIt()
 	{
 		Send("LoadLevel", 1);
 		Engine.Run(2.1f);
@@ -314,7 +314,7 @@ public class JobTests
 	}
 	
 	[Fact]
-	public void J17_EachStoreButtonOpensItsOwnListing()
+	public void EachStoreButtonOpensItsOwnListing()
 	{
 		foreach (MoreGamesButton.Platforms platform in Enum.GetValues<MoreGamesButton.Platforms>())
 		{
